@@ -282,7 +282,7 @@ namespace ArtificerRework {
         SkillDef vanillaTectonic = TectonicContent.vanillaSkill;
         // When the vanilla SkillDef is found it is changed in place; otherwise a variant cloned
         // from SdSnapfreeze stands in. This block runs before Glacial Pillar, which may edit
-        // SdSnapfreeze in place under EditVanilla, so the clone is taken from the unedited skill.
+        // SdSnapfreeze in place under Replace, so the clone is taken from the unedited skill.
         if (vanillaTectonic) {
           ApplyTectonicInPlace(vanillaTectonic);
         } else {
@@ -390,7 +390,7 @@ namespace ArtificerRework {
     }
 
     /// <summary>
-    /// EditVanilla mutates the shared vanilla SkillDef. Otherwise a clone is named before edit
+    /// Replace mutates the shared vanilla SkillDef. Otherwise a clone is named before edit
     /// runs, is registered, and is appended with no unlockable required.
     /// </summary>
     private static void Rework(SkillFamily family, SkillDef vanilla, ReworkMode mode, string newName, Action<SkillDef> edit) {
@@ -398,7 +398,7 @@ namespace ArtificerRework {
         Log.Warn(newName + ": falta la familia o el SkillDef vanilla; se omite.");
         return;
       }
-      if (mode == ReworkMode.EditVanilla) {
+      if (mode == ReworkMode.Replace) {
         edit(vanilla);
         Log.Info(newName + ": reemplazada en su lugar (vanilla: " + vanilla.skillName + ").");
       } else {

@@ -7,25 +7,8 @@ using UnityEngine.Networking;
 namespace ArtificerRework.Skills.Fireball
 {
     // Zona de fuego del impacto.
-    public class FirePatchZone : AreaZone
+    public partial class FirePatchZone : AreaZone
     {
-        /// <summary>
-        /// Does nothing when the base tick damage is zero or below; the proc coefficient comes from
-        /// the projectile controller when there is one, otherwise from the config.
-        /// </summary>
-        protected override void OnTick(CharacterBody victim, float secondsInside)
-        {
-            var tick = BaseTickDamage;
-            if (tick <= 0f)
-            {
-                return;
-            }
-
-            Dmg.Hit(victim, owner, gameObject, tick, IsCrit,
-                controller ? controller.procCoefficient : Cfg.FirePatchProcCoefficient.Value,
-                Dmg.Combo(DamageType.IgniteOnHit, DamageSource.Secondary),
-                DamageColorIndex.Default, true);
-        }
     }
 
     // Impacto del proyectil de fuego: el parche sale del punto de impacto.
@@ -81,7 +64,7 @@ namespace ArtificerRework.Skills.Fireball
             {
                 projectilePrefab = FireballContent.patchPrefab,
                 position = impactPoint,
-                rotation = Quaternion.identity,
+                rotation = PatchCharge.Encode(charge),
                 owner = owner,
                 damage = baseDamage * Cfg.FirePatchTickDamage.Value * Mathf.Lerp(0.5f, 1f, charge),
                 force = 0f,

@@ -8,7 +8,7 @@ namespace ArtificerRework.Skills.Fireball
     /// The fire patch's damage zone. Its radius is set once when the zone starts, widened by the charge
     /// carried on its rotation, and every tick damages whoever is inside.
     /// </summary>
-    public class FirePatchZone : AreaZone
+    public partial class FirePatchZone : AreaZone
     {
         /// <summary>The radius the zone was given before the charge is applied.</summary>
         [System.NonSerialized] public float baseRadius = -1f;
