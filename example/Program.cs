@@ -93,6 +93,7 @@ internal static class Program
         // 5. What happened: the enemies' health, buffs and states; the player's place.
         foreach (var body in enemies)
         {
+            if (!body) { Console.WriteLine($"enemy {body.name} dead"); continue; }
             var hurt = body.GetComponent<SetStateOnHurt>();
             var buffs = string.Join(", ", body.Buffs.Select(b => b.buff.name + " x" + b.count));
             Console.WriteLine($"enemy {body.name} health={body.healthComponent.health.ToString("0.##", Inv)}/{body.maxHealth.ToString("0.##", Inv)} " +
