@@ -3,7 +3,7 @@
 // player's Artificer and some enemies, plays the pressed skill and prints what happened.
 //
 //   dotnet run --project example -- [--config DIR] [--skill SLOT=SkillDefName]... [--level L]
-//       [--enemy x,y,z[:hp]]... [--aim x,y,z] [--press SLOT] [--hold S] [--jump-at S]
+//       [--enemy x,y,z[:hp[:BodyName]]]... [--aim x,y,z] [--press SLOT] [--hold S] [--jump-at S]
 //       [--press-again-at S] [--seconds N]
 using System;
 using System.Collections.Generic;
@@ -59,7 +59,8 @@ internal static class Program
         foreach (var e in opt.GetValueOrDefault("--enemy", new List<string>()))
         {
             var parts = e.Split(':');
-            var enemy = UnityEngine.Object.Instantiate(Load("RoR2/Base/Lemurian/LemurianBody.prefab"), Vec(parts[0]), Quaternion.identity);
+            var bodyName = parts.Length > 2 ? parts[2] : "LemurianBody";
+            var enemy = UnityEngine.Object.Instantiate(Load($"RoR2/Base/{bodyName[..^4]}/{bodyName}.prefab"), Vec(parts[0]), Quaternion.identity);
             enemy.name = "Enemy" + (enemies.Count + 1);
             var body = enemy.GetComponent<CharacterBody>();
             if (parts.Length > 1) { body.baseMaxHealth = float.Parse(parts[1], Inv); body.levelMaxHealth = 0f; }
