@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -9,15 +11,15 @@ namespace ArtificerRework.Tests
         private const string Projectile = "inflictor=ArtiRework_FireballProjectile";
         private const string Patch = "inflictor=ArtiRework_FirePatch";
 
-        /// <summary>Runs the example with the Fireball as secondary, pressed and held; extra config lines go in the Fireball section.</summary>
+        /// <summary>Runs the example with the Fireball as secondary, pressed and held, with extra config lines for the General and Fireball sections.</summary>
         private static string Run(string general, string fireball, float hold, float seconds, string aim, params string[] enemies)
         {
             var dir = Host.NewConfigDir();
             File.WriteAllText(Host.CfgPath(dir), "[0. General]\nKeepCustomValuesOnUpdate = true\n" + general +
                 "\n[2. Secondary - Fireball]\n" + fireball + "\n");
-            var args = new System.Collections.Generic.List<string> { "--config", dir, "--skill", "secondary=ArtiRework_Fireball",
-                "--press", "secondary", "--hold", hold.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                "--seconds", seconds.ToString(System.Globalization.CultureInfo.InvariantCulture), "--aim", aim };
+            var args = new List<string> { "--config", dir, "--skill", "secondary=ArtiRework_Fireball",
+                "--press", "secondary", "--hold", hold.ToString(CultureInfo.InvariantCulture),
+                "--seconds", seconds.ToString(CultureInfo.InvariantCulture), "--aim", aim };
             foreach (var e in enemies) { args.Add("--enemy"); args.Add(e); }
             return Host.Run(args.ToArray());
         }
@@ -85,6 +87,15 @@ namespace ArtificerRework.Tests
             var output = Run("", "DirectHitAppliesEmber = " + ember, 0.1f, 1f, aim, enemy);
             Assert.Matches($@"victim=Enemy1 amount=52.5 .*{Projectile}", output);
             Assert.DoesNotContain("bdArtiReworkEmber", output);
+        }
+
+        [Theory]
+        [InlineData("0", 1)]
+        [InlineData("3", 0)]   // falls to the ground long before 80 m
+        public void GravityScaleBendsTheFlight(string gravity, int hits)
+        {
+            var output = Run("", "GravityScale = " + gravity, 0.1f, 1.5f, "0,0,1", "0,0,80:5000");
+            Assert.Equal(hits, Count(output, $@"victim=Enemy1 amount=52.5 .*{Projectile}"));
         }
 
         [Fact]
