@@ -106,6 +106,9 @@ namespace ArtificerRework.Skills.IonGlide
             // never goes negative.
             speed = Mathf.Clamp(speed + delta * dt, 0f, Cfg.IonMaxSpeed.Value);
 
+            // The sink added on the last tick is taken back out, so steering turns from the glide's
+            // own heading and the sink does not bend it down tick after tick.
+            var glide = motor.velocity + Vector3.up * sink;
             var grav = -Physics.gravity.y * Cfg.IonGravityScale.Value;
             // Diving steeper than -0.2 bleeds accumulated sink off at twice the gravity rate;
             // otherwise sink grows with scaled gravity, capped at 14 units per second.
@@ -114,7 +117,7 @@ namespace ArtificerRework.Skills.IonGlide
 
             // With near-zero velocity there is no direction to turn from, so the aim is used and
             // steering snaps to it.
-            var current = motor.velocity.sqrMagnitude > 0.01f ? motor.velocity.normalized : aim;
+            var current = glide.sqrMagnitude > 0.01f ? glide.normalized : aim;
             // Steer rate times dt is the Slerp fraction per tick; a rate of 5 at a 0.02 s step
             // turns 10% of the way toward the aim each tick.
             var dir = Vector3.Slerp(current, aim, Cfg.IonSteerRate.Value * dt).normalized;
