@@ -4,7 +4,7 @@
 //
 //   dotnet run --project example -- [--config DIR] [--skill SLOT=SkillDefName]... [--level L]
 //       [--enemy x,y,z[:hp]]... [--aim x,y,z] [--press SLOT] [--hold S] [--jump-at S]
-//       [--press-again-at S] [--seconds N]
+//       [--press-again-at S] [--seconds N] [--families LANG]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -52,6 +52,19 @@ internal static class Program
             if (def == null) { Console.WriteLine("no such skill in " + s); return 2; }
             slot.SetBaseSkill(def);
         }
+        // --families LANG: each family's variants, their state and machine, and their tokens in English and LANG.
+        if (opt.ContainsKey("--families"))
+            foreach (var fam in new[] { locator.primary, locator.secondary, locator.utility, locator.special }.Select(s => s.skillFamily))
+            {
+                Console.WriteLine($"family {fam.name}");
+                foreach (var d in fam.variants.Select(v => v.skillDef))
+                {
+                    var state = d.activationState.stateType;
+                    Console.WriteLine($"  variant {d.skillName} state={state?.Name} catalog={EntityStateCatalog.GetStateIndex(state) >= 0} machine={d.activationStateMachineName} agile={!d.canceledFromSprinting && !d.cancelSprintingOnActivation}");
+                    foreach (var token in new[] { d.skillNameToken, d.skillDescriptionToken }.Concat(d.keywordTokens))
+                        Console.WriteLine($"    {token} en=\"{Language.GetString(token, "en")}\" {One("--families", "")}=\"{Language.GetString(token, One("--families", ""))}\"");
+                }
+            }
         var playerBody = player.GetComponent<CharacterBody>();
         playerBody.level = Num("--level", 1f);
 

@@ -10,6 +10,9 @@ namespace ArtificerRework
     {
         public const string ChainName = "ARTIREWORK_CHAINBOLT_NAME";
         public const string ChainDesc = "ARTIREWORK_CHAINBOLT_DESC";
+        public const string FrostBoltName = "ARTIREWORK_FROSTBOLT_NAME";
+        public const string FrostBoltDesc = "ARTIREWORK_FROSTBOLT_DESC";
+        public const string FrostbiteKeyword = "KEYWORD_ARTIREWORK_FROSTBITE";
         public const string FireballName = "ARTIREWORK_FIREBALL_NAME";
         public const string FireballDesc = "ARTIREWORK_FIREBALL_DESC";
         public const string TectonicName = "ARTIREWORK_TECTONIC_NAME";
@@ -46,6 +49,20 @@ namespace ArtificerRework
                 $"por {P(Cfg.ChainDamage.Value * Cfg.ChainArcDamageMult.Value)} de daño cada uno. " +
                 $"<style=cIsUtility>Cada {Cfg.ChainLevelsPerBounce.Value} niveles: +1 rebote por rayo y +{Cfg.ChainRangePerLevels.Value:0}m de alcance de salto.</style> " +
                 "Ningún enemigo recibe dos rayos. Hasta 4 cargas.");
+
+            Add(FrostBoltName, "Frost Bolt", "Rayo de Escarcha");
+            Add(FrostBoltDesc,
+                $"Fire an ice bolt for <style=cIsDamage>{P(Cfg.FrostBoltDamage.Value)} damage</style> that applies <style=cIsUtility>Frostbite</style>. " +
+                $"Hold up to {Cfg.FrostBoltCharges.Value} charges.",
+                $"Dispara un rayo de hielo que causa <style=cIsDamage>{P(Cfg.FrostBoltDamage.Value)} de daño</style> y aplica <style=cIsUtility>Frostbite</style>. " +
+                $"Hasta {Cfg.FrostBoltCharges.Value} cargas.");
+            Add(FrostbiteKeyword,
+                $"<style=cKeywordName>Frostbite</style><style=cSub>Each hit adds a stack that lasts {Cfg.FrostbiteDuration.Value:0.#}s and slows. " +
+                $"At {Cfg.FrostbiteStacksToShatter.Value} stacks the enemy shatters: <style=cIsUtility>frozen</style> for {Cfg.FrostbiteShatterFreeze.Value:0.#}s " +
+                $"and a burst of <style=cIsDamage>{P(Cfg.FrostbiteShatterDamage.Value)} damage</style> in {Cfg.FrostbiteShatterRadius.Value:0.#}m.</style>",
+                $"<style=cKeywordName>Frostbite</style><style=cSub>Cada golpe suma un stack que dura {Cfg.FrostbiteDuration.Value:0.#}s y ralentiza. " +
+                $"Con {Cfg.FrostbiteStacksToShatter.Value} stacks el enemigo se quiebra: queda <style=cIsUtility>congelado</style> {Cfg.FrostbiteShatterFreeze.Value:0.#}s " +
+                $"y un estallido hace <style=cIsDamage>{P(Cfg.FrostbiteShatterDamage.Value)} de daño</style> en {Cfg.FrostbiteShatterRadius.Value:0.#}m.</style>");
 
             Add(FireballName, "Fireball", "Bola de Fuego");
             Add(FireballDesc,

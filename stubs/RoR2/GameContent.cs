@@ -128,6 +128,15 @@ namespace RoR2
             d[Mage + "MageBodyUtilityFamily.asset"] = utility;
             d[Mage + "MageBodySpecialFamily.asset"] = special;
             LanguageAPI.Add("MAGE_UTILITY_TECTONIC_NAME", "Tectonic Blast");
+            foreach (var (token, text) in new[] {
+                ("MAGE_PRIMARY_FIRE_NAME", "Flame Bolt"), ("MAGE_PRIMARY_LIGHTNING_NAME", "Plasma Bolt"),
+                ("MAGE_SECONDARY_LIGHTNING_NAME", "Charged Nano-Bomb"), ("MAGE_SECONDARY_ICE_NAME", "Cast Nano-Spear"),
+                ("MAGE_UTILITY_ICE_NAME", "Snapfreeze"), ("MAGE_SPECIAL_FIRE_NAME", "Flamethrower"), ("MAGE_SPECIAL_LIGHTNING_NAME", "Ion Surge"),
+                ("KEYWORD_IGNITE", "<style=cKeywordName>Ignite</style><style=cSub>Deal damage over time.</style>"),
+                ("KEYWORD_FREEZING", "<style=cKeywordName>Freezing</style><style=cSub>Freeze enemies in place.</style>"),
+                ("KEYWORD_AGILE", "<style=cKeywordName>Agile</style><style=cSub>The skill can be used while sprinting.</style>"),
+                ("KEYWORD_STUNNING", "<style=cKeywordName>Stunning</style><style=cSub>Interrupt enemies.</style>") })
+                LanguageAPI.Add(token, text);
 
             d[Mage + "MageBody.prefab"] = MageBody(primary, secondary, utility, special);
             d["RoR2/Base/Lemurian/LemurianBody.prefab"] = Enemy("LemurianBody", 80f, true);
