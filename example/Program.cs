@@ -4,7 +4,7 @@
 //
 //   dotnet run --project example -- [--config DIR] [--skill SLOT=SkillDefName]... [--level L]
 //       [--enemy x,y,z[:hp]]... [--aim x,y,z] [--press SLOT] [--hold S] [--jump-at S]
-//       [--press-again-at S] [--seconds N]
+//       [--press-again-at S] [--seconds N] [--at x,y,z] [--sprint-at S]
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -43,7 +43,7 @@ internal static class Program
         floor.AddComponent<BoxCollider>().size = new Vector3(500f, 1f, 500f);
         floor.transform.position = new Vector3(0f, -0.5f, 0f);
 
-        var player = UnityEngine.Object.Instantiate(Load("RoR2/Base/Mage/MageBody.prefab"));
+        var player = UnityEngine.Object.Instantiate(Load("RoR2/Base/Mage/MageBody.prefab"), Vec(One("--at", "0,0,0")), Quaternion.identity);
         var locator = player.GetComponent<SkillLocator>();
         foreach (var s in opt.GetValueOrDefault("--skill", new List<string>()))
         {
@@ -76,12 +76,13 @@ internal static class Program
         input.aimDirection = Vec(One("--aim", "0,0,1")).normalized;
         var pressed = opt.ContainsKey("--press") ? Button(input, One("--press", "primary")) : null;
         float hold = Num("--hold", 0.1f), seconds = Num("--seconds", 3f);
-        float jumpAt = Num("--jump-at", -1f), againAt = Num("--press-again-at", -1f);
+        float jumpAt = Num("--jump-at", -1f), againAt = Num("--press-again-at", -1f), sprintAt = Num("--sprint-at", -1f);
         pressed?.PushState(true);
         for (float t = 0f; t < seconds; t += Time.fixedDeltaTime)
         {
             if (pressed != null && t >= hold && t - Time.fixedDeltaTime < hold) pressed.PushState(false);
             if (jumpAt >= 0f) input.jump.PushState(t >= jumpAt && t < jumpAt + 0.1f);
+            if (sprintAt >= 0f) input.sprint.PushState(t >= sprintAt);
             if (pressed != null && againAt >= 0f && t >= againAt && t < againAt + 0.1f) pressed.PushState(true);
             else if (pressed != null && againAt >= 0f && t >= againAt + 0.1f && t < againAt + 0.1f + Time.fixedDeltaTime) pressed.PushState(false);
             World.Run(Time.fixedDeltaTime);
@@ -91,14 +92,15 @@ internal static class Program
         }
 
         // 5. What happened: the enemies' health, buffs and states; the player's place.
-        foreach (var body in enemies)
+        foreach (var body in enemies.Where(b => b))
         {
             var hurt = body.GetComponent<SetStateOnHurt>();
             var buffs = string.Join(", ", body.Buffs.Select(b => b.buff.name + " x" + b.count));
             Console.WriteLine($"enemy {body.name} health={body.healthComponent.health.ToString("0.##", Inv)}/{body.maxHealth.ToString("0.##", Inv)} " +
-                $"buffs=[{buffs}] frozen={hurt.frozenTimer > 0f} stunned={hurt.stunTimer > 0f}");
+                $"buffs=[{buffs}] frozen={hurt.frozenTimer > 0f} stunned={hurt.stunTimer > 0f} " +
+                $"fx=[{string.Join(", ", body.GetComponentsInChildren<ParticleSystem>().Select(p => p.name))}]");
         }
-        Console.WriteLine($"player pos={player.transform.position} vel={player.GetComponent<CharacterMotor>().velocity}");
+        Console.WriteLine($"player pos={player.transform.position} vel={player.GetComponent<CharacterMotor>().velocity} sprinting={playerBody.isSprinting}");
         return 0;
     }
 

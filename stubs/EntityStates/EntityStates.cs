@@ -126,7 +126,7 @@ namespace EntityStates
             if (!input || !locator || !body) return;
             var hurt = gameObject.GetComponent<SetStateOnHurt>();
             if (hurt && (hurt.frozenTimer > 0f || hurt.stunTimer > 0f)) return;
-            body.isSprinting = input.sprint.down;
+            body.isSprinting = input.sprint.down && (body.isSprinting || input.sprint.justPressed);
             foreach (var skill in locator.allSkills)
             {
                 if (!skill || !skill.skillDef) continue;
