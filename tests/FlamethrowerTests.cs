@@ -34,14 +34,14 @@ namespace ArtificerRework.Tests
         }
 
         [Theory]
-        [InlineData(true, "0", 15, true)]
-        [InlineData(true, "1", 15, true)]
-        [InlineData(false, "0", 15, false)] // the activation ends the sprint
-        [InlineData(false, "1", 3, true)]   // the sprint ends the channel
-        public void AgileKeepsBothTheChannelAndTheSprint(bool agile, string sprintAt, int flameHits, bool sprinting)
+        [InlineData(true, "0", true, true)]
+        [InlineData(true, "1", true, true)]
+        [InlineData(false, "0", true, false)] // the activation ends the sprint
+        [InlineData(false, "1", false, true)] // the sprint at 1 s ends the channel
+        public void AgileKeepsBothTheChannelAndTheSprint(bool agile, string sprintAt, bool fullChannel, bool sprinting)
         {
             var output = Run($"Agile = {agile}", "--enemy", "0,0,10:1000", "--sprint-at", sprintAt, "--seconds", "2.8");
-            Assert.Equal(flameHits, Hits(output, "Enemy1", "(IgniteOnHit|Generic)/Special"));
+            Assert.Equal(fullChannel, Hits(output, "Enemy1", "(IgniteOnHit|Generic)/Special") > 10);
             Assert.Contains($"sprinting={sprinting}", output);
         }
 

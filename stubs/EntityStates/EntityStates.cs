@@ -126,6 +126,7 @@ namespace EntityStates
             if (!input || !locator || !body) return;
             var hurt = gameObject.GetComponent<SetStateOnHurt>();
             if (hurt && (hurt.frozenTimer > 0f || hurt.stunTimer > 0f)) return;
+            // A sprint starts on a press and lasts while held, unless a skill's activation ends it.
             body.isSprinting = input.sprint.down && (body.isSprinting || input.sprint.justPressed);
             foreach (var skill in locator.allSkills)
             {
