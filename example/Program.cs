@@ -3,7 +3,7 @@
 // player's Artificer and some enemies, plays the pressed skill and prints what happened.
 //
 //   dotnet run --project example -- [--config DIR] [--skill SLOT=SkillDefName]... [--level L]
-//       [--enemy x,y,z[:hp]]... [--aim x,y,z] [--press SLOT] [--hold S] [--jump-at S]
+//       [--at x,y,z] [--enemy x,y,z[:hp]]... [--aim x,y,z] [--press SLOT] [--hold S] [--jump-at S]
 //       [--press-again-at S] [--seconds N]
 using System;
 using System.Collections.Generic;
@@ -43,7 +43,7 @@ internal static class Program
         floor.AddComponent<BoxCollider>().size = new Vector3(500f, 1f, 500f);
         floor.transform.position = new Vector3(0f, -0.5f, 0f);
 
-        var player = UnityEngine.Object.Instantiate(Load("RoR2/Base/Mage/MageBody.prefab"));
+        var player = UnityEngine.Object.Instantiate(Load("RoR2/Base/Mage/MageBody.prefab"), Vec(One("--at", "0,0,0")), Quaternion.identity);
         var locator = player.GetComponent<SkillLocator>();
         foreach (var s in opt.GetValueOrDefault("--skill", new List<string>()))
         {
