@@ -92,6 +92,9 @@ internal static class Program
         float hold = Num("--hold", 0.1f), seconds = Num("--seconds", 3f);
         float jumpAt = Num("--jump-at", -1f), againAt = Num("--press-again-at", -1f), sprintAt = Num("--sprint-at", -1f);
         pressed?.PushState(true);
+        string Status(CharacterBody b) => $"buffs=[{string.Join(", ", b.Buffs.Select(x => x.buff.name + " x" + x.count))}] frozen={b.GetComponent<SetStateOnHurt>().frozenTimer > 0f}";
+        var shown = enemies.ToDictionary(b => b, Status);
+        var shots = new Dictionary<Collider, string>();
         for (float t = 0f; t < seconds; t += Time.fixedDeltaTime)
         {
             if (pressed != null && t >= hold && t - Time.fixedDeltaTime < hold) pressed.PushState(false);
@@ -103,6 +106,16 @@ internal static class Program
             var motor = player.GetComponent<CharacterMotor>();
             if (motor.velocity.sqrMagnitude > 0.01f && Mathf.RoundToInt(t / Time.fixedDeltaTime) % 10 == 0)
                 Console.WriteLine($"t={Time.time:0.00} player pos={player.transform.position} vel={motor.velocity} grounded={motor.isGrounded}");
+            foreach (var body in enemies.Where(b => b && Status(b) != shown[b]))
+                Console.WriteLine($"t={Time.time:0.00} enemy {body.name} {shown[body] = Status(body)}");
+            var live = Physics.OverlapSphere(Vector3.zero, 1e5f, LayerIndex.projectile.mask);
+            foreach (var c in live.Where(c => !shots.ContainsKey(c)))
+                Console.WriteLine($"t={Time.time:0.00} projectile {shots[c] = c.gameObject.name} at {c.transform.position}");
+            foreach (var c in shots.Keys.Where(c => !live.Contains(c)).ToList())
+            {
+                Console.WriteLine($"t={Time.time:0.00} projectile {shots[c]} gone");
+                shots.Remove(c);
+            }
         }
 
         // 5. What happened: the enemies' health, buffs and states; the player's place.
