@@ -72,6 +72,7 @@ namespace RoR2
             var iceBomb = Projectile("MageIceBombProjectile", 80f, 3f, 2f, iceFx, Ghost("MageIceBombGhost"));
             var pillar = Projectile("MageIcewallPillarProjectile", 0f, 5f, 3f, iceFx, Ghost("MageIcewallPillarGhost"));
             pillar.GetComponent<Rigidbody>().isKinematic = true;
+            pillar.GetComponent<ProjectileSimple>().lifetime = 20f;
             pillar.AddComponent<DestroyOnTimer>().duration = 6f;
             pillar.GetComponent<ProjectileDamage>().damageType = DamageType.Freeze2s;
             var shard = Projectile("MageTectonicShardProjectile", 70f, 1f, 2f, Effect("TectonicShardImpact", "matRock"), Ghost("MageTectonicShardGhost"));

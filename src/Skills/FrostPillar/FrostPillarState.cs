@@ -94,12 +94,6 @@ namespace ArtificerRework.Skills.FrostPillar
                 // the pillar first.
                 timer.duration = duration + 1f;                 // la muerte real la fija FadeOut
             }
-            // The vanilla ProjectileSimple would otherwise end the pillar at its own lifetime.
-            ProjectileSimple simple = pillar.GetComponent<ProjectileSimple>();
-            if (simple)
-            {
-                simple.lifetime = duration + 1f;
-            }
 
             ProjectileDamage pd = pillar.GetComponent<ProjectileDamage>();
             if (pd)
