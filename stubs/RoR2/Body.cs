@@ -23,7 +23,7 @@ namespace RoR2
 
         public float baseMaxHealth = 100f, levelMaxHealth = 30f;
         public float baseDamage = 12f, levelDamage = 2.4f;
-        public float baseAttackSpeed = 1f, baseCrit = 1f, baseMoveSpeed = 7f;
+        public float baseAttackSpeed = 1f, baseCrit = 1f;
         public float radius = 0.5f;
         public BodyFlags bodyFlags;
         public float level = 1f;
@@ -32,7 +32,6 @@ namespace RoR2
         public float damage { get; private set; }
         public float attackSpeed { get; private set; }
         public float crit { get; private set; }
-        public float moveSpeed { get; private set; }
         public bool isSprinting;
         public bool hasEffectiveAuthority => true;
 
@@ -61,18 +60,13 @@ namespace RoR2
             onBodyStartGlobal?.Invoke(this);
         }
 
-        /// <summary>Stats from level: health and damage grow per level; slows cut move speed.</summary>
-        public void RecalculateStats()
+        /// <summary>Stats from level: health and damage grow per level.</summary>
+        private void RecalculateStats()
         {
             maxHealth = baseMaxHealth + levelMaxHealth * (level - 1f);
             damage = baseDamage + levelDamage * (level - 1f);
             attackSpeed = baseAttackSpeed;
             crit = baseCrit;
-            float slow = 0f;
-            if (HasBuff(RoR2Content.Buffs.Slow50)) slow = 0.5f;
-            if (HasBuff(RoR2Content.Buffs.Slow60)) slow = 0.6f;
-            if (HasBuff(RoR2Content.Buffs.Slow80)) slow = 0.8f;
-            moveSpeed = baseMoveSpeed * (1f - slow);
         }
 
         public void SetAimTimer(float duration) { }
@@ -94,7 +88,6 @@ namespace RoR2
             if (i < 0) return;
             if (i >= buffs.Length) Array.Resize(ref buffs, BuffCatalog.buffCount);
             buffs[i] = def.canStack ? buffs[i] + 1 : 1;
-            RecalculateStats();
         }
 
         public void RemoveBuff(BuffDef def)
@@ -102,7 +95,6 @@ namespace RoR2
             int i = Index(def);
             if (i < 0 || i >= buffs.Length || buffs[i] == 0) return;
             buffs[i]--;
-            RecalculateStats();
         }
 
         /// <summary>A stacking buff gets a new stack with its own clock; another one is refreshed.</summary>

@@ -109,7 +109,6 @@ namespace RoR2
         public CharacterBody body;
         public float health = -1f;
         public bool alive => health > 0f;
-        public float fullHealth => body ? body.maxHealth : 0f;
 
         private void Awake()
         {

@@ -98,9 +98,7 @@ namespace RoR2
     public static class Language
     {
         internal static readonly Dictionary<string, Dictionary<string, string>> strings = new Dictionary<string, Dictionary<string, string>>();
-        public static string currentLanguageName = "en";
-
-        public static string GetString(string token) => GetString(token, currentLanguageName);
+        public static string GetString(string token) => GetString(token, "en");
 
         /// <summary>The text of the token in that language, else in English, else the token itself.</summary>
         public static string GetString(string token, string language)

@@ -16,17 +16,15 @@ namespace UnityEngine.Networking
 
     public class NetworkWriter
     {
-        private readonly MemoryStream stream = new MemoryStream();
-        private readonly BinaryWriter writer;
-        public NetworkWriter() { writer = new BinaryWriter(stream); }
-        public void Write(float value) => writer.Write(value);
-        public byte[] ToArray() { writer.Flush(); return stream.ToArray(); }
+        internal readonly MemoryStream stream = new MemoryStream();
+        public void Write(float value) => new BinaryWriter(stream).Write(value);
     }
 
+    /// <summary>Reads back what a writer wrote, in order.</summary>
     public class NetworkReader
     {
         private readonly BinaryReader reader;
-        public NetworkReader(byte[] buffer) { reader = new BinaryReader(new MemoryStream(buffer)); }
+        internal NetworkReader(NetworkWriter writer) { reader = new BinaryReader(new MemoryStream(writer.stream.ToArray())); }
         public float ReadSingle() => reader.ReadSingle();
     }
 }

@@ -260,8 +260,6 @@ namespace UnityEngine
                     World.Send(mb, value ? "OnEnable" : "OnDisable");
             }
         }
-
-        public bool isActiveAndEnabled => enabledFlag && gameObject && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

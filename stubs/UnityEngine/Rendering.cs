@@ -113,7 +113,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         [SerializeField] private Data data = new Data();
-        public bool isPlaying { get; private set; }
 
         [System.Serializable]
         private class Data
@@ -134,9 +133,7 @@ namespace UnityEngine
         public ShapeModule shape => new ShapeModule(data);
         public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(data);
 
-        public void Play() => isPlaying = true;
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => isPlaying = false;
-        public void Clear() { }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { }
 
         [System.Serializable]
         public struct MinMaxCurve
