@@ -92,7 +92,9 @@ internal static class Program
         float hold = Num("--hold", 0.1f), seconds = Num("--seconds", 3f);
         float jumpAt = Num("--jump-at", -1f), againAt = Num("--press-again-at", -1f), sprintAt = Num("--sprint-at", -1f);
         pressed?.PushState(true);
-        string Status(CharacterBody b) => $"buffs=[{string.Join(", ", b.Buffs.Select(x => x.buff.name + " x" + x.count))}] frozen={b.GetComponent<SetStateOnHurt>().frozenTimer > 0f}";
+        string Buffs(CharacterBody b) => string.Join(", ", Enumerable.Range(0, BuffCatalog.buffCount)
+            .Select(i => BuffCatalog.GetBuffDef((BuffIndex)i)).Where(d => b.GetBuffCount(d) > 0).Select(d => d.name + " x" + b.GetBuffCount(d)));
+        string Status(CharacterBody b) => $"buffs=[{Buffs(b)}] frozen={b.GetComponent<SetStateOnHurt>().frozenTimer > 0f}";
         var shown = enemies.ToDictionary(b => b, Status);
         var shots = new Dictionary<Collider, string>();
         for (float t = 0f; t < seconds; t += Time.fixedDeltaTime)
@@ -123,9 +125,8 @@ internal static class Program
         {
             if (!body) { Console.WriteLine($"enemy {body.name} dead"); continue; }
             var hurt = body.GetComponent<SetStateOnHurt>();
-            var buffs = string.Join(", ", body.Buffs.Select(b => b.buff.name + " x" + b.count));
             Console.WriteLine($"enemy {body.name} health={body.healthComponent.health.ToString("0.##", Inv)}/{body.maxHealth.ToString("0.##", Inv)} " +
-                $"buffs=[{buffs}] frozen={hurt.frozenTimer > 0f} stunned={hurt.stunTimer > 0f} " +
+                $"buffs=[{Buffs(body)}] frozen={hurt.frozenTimer > 0f} stunned={hurt.stunTimer > 0f} " +
                 $"fx=[{string.Join(", ", body.GetComponentsInChildren<ParticleSystem>().Select(p => p.name))}]");
         }
         Console.WriteLine($"player pos={player.transform.position} vel={player.GetComponent<CharacterMotor>().velocity} sprinting={playerBody.isSprinting}");

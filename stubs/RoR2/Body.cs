@@ -133,10 +133,6 @@ namespace RoR2
                 RemoveBuff(BuffCatalog.GetBuffDef(index));
             }
         }
-
-        /// <summary>The buffs the body holds, by name, with their stacks.</summary>
-        public IEnumerable<(BuffDef buff, int count)> Buffs =>
-            buffs.Select((count, i) => (BuffCatalog.GetBuffDef((BuffIndex)i), count)).Where(b => b.count > 0);
     }
 
     public class CharacterDirection : MonoBehaviour
