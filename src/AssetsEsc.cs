@@ -12,22 +12,9 @@ namespace ArtificerRework
         /// </summary>
         public static T EscObject<T>(string escKey, string fieldName) where T : Object
         {
-            try
-            {
-                var esc = Load<EntityStateConfiguration>(escKey);
-                if (!esc) return null;
-                var fields = esc.serializedFieldsCollection.serializedFields;
-                if (fields == null) return null;
-                for (int i = 0; i < fields.Length; i++)
-                    if (fields[i].fieldName == fieldName)
-                    {
-                        // Un objeto destruido también cuenta como ausente.
-                        var value = fields[i].fieldValue.objectValue as T;
-                        return value ? value : null;
-                    }
-            }
-            catch (System.Exception e) { Log.Warn("ESC " + escKey + "." + fieldName + " falló: " + e.Message); }
-            return null;
+            // Un objeto destruido también cuenta como ausente.
+            var value = EscUtil.GetObject(Load<EntityStateConfiguration>(escKey), fieldName) as T;
+            return value ? value : null;
         }
     }
 }

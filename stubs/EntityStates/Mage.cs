@@ -55,7 +55,6 @@ namespace EntityStates.Mage.Weapon
     {
         public GameObject projectilePrefab;
         public GameObject muzzleflashEffectPrefab;
-        public float procCoefficient = 1f;
         public float damageCoefficient = 2.2f;
         public float force = 20f;
         public float baseDuration = 0.25f;

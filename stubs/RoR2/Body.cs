@@ -15,7 +15,7 @@ namespace RoR2
     public class CharacterBody : MonoBehaviour
     {
         [Flags]
-        public enum BodyFlags : uint { None = 0, IgnoreFallDamage = 1 << 0, ImmuneToExecutes = 1 << 1 }
+        public enum BodyFlags : uint { None = 0, IgnoreFallDamage = 1 << 0 }
 
         private static readonly List<CharacterBody> instances = new List<CharacterBody>();
         public static IReadOnlyList<CharacterBody> readOnlyInstancesList => instances;

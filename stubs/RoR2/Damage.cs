@@ -28,7 +28,7 @@ namespace RoR2
         Special = 8
     }
 
-    public enum DamageColorIndex : byte { Default, Bleed, Heal, Item, Fragile, Void }
+    public enum DamageColorIndex : byte { Default, Item, Void }
 
     public struct DamageTypeCombo
     {
@@ -193,7 +193,6 @@ namespace RoR2
 
         public struct Result
         {
-            public int hitCount;
             public HitPoint[] hitPoints;
         }
 
@@ -243,7 +242,7 @@ namespace RoR2
                 GlobalEventManager.instance?.OnHitEnemy(info, victim.gameObject);
                 GlobalEventManager.instance?.OnHitAll(info, victim.gameObject);
             }
-            return new Result { hitCount = points.Length, hitPoints = points };
+            return new Result { hitPoints = points };
         }
     }
 }

@@ -49,8 +49,8 @@ namespace UnityEngine
     public class MeshFilter : Component { public Mesh sharedMesh; }
     public class TrailRenderer : Renderer { public float widthMultiplier = 1f; }
 
-    public enum LightType { Spot, Directional, Point }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Point }
+    public enum LightShadows { None }
 
     public class Light : Behaviour
     {
@@ -97,12 +97,12 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
-    public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh }
-    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemSimulationSpace { Local, World }
+    public enum ParticleSystemScalingMode { Local, Hierarchy }
+    public enum ParticleSystemShapeType { Cone }
+    public enum ParticleSystemRenderMode { Billboard }
+    public enum ParticleSystemGradientMode { Color, Gradient, TwoColors }
+    public enum ParticleSystemStopBehavior { StopEmitting }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -202,5 +202,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { On, Off }
 }
