@@ -139,7 +139,7 @@ namespace ArtificerRework
                     def.skillNameToken = Tokens.PillarName;
                     def.skillDescriptionToken = Tokens.PillarDesc;
                     def.keywordTokens = new[] { "KEYWORD_FREEZING" };
-                    // With ReplaceInPlace this edits the shared Snapfreeze def, which the Tectonic
+                    // With Replace this edits the shared Snapfreeze def, which the Tectonic
                     // fallback was cloned from earlier.
                     def.mustKeyPress = true;
                 });
@@ -234,7 +234,7 @@ namespace ArtificerRework
                 return;
             }
 
-            if (mode == ReworkMode.ReplaceInPlace)
+            if (mode == ReworkMode.Replace)
             {
                 // Every loadout using this def is affected, because it is changed rather than
                 // copied.
