@@ -19,7 +19,6 @@ namespace ArtificerRework.Skills.ChainBolt
     {
         public static GameObject projectilePrefab;
 
-        // ── corte C ──────────────────────────────────────────────────────────
         // ESC clonada de FireLightningBolt para el cast vanilla.
         // Kill-switch: Cfg.UseVanillaStates.
         public static EntityStateConfiguration vanillaEsc;
@@ -65,7 +64,7 @@ namespace ArtificerRework.Skills.ChainBolt
 
             ContentAddition.AddProjectile(projectilePrefab);
 
-            // corte C: default = estado vanilla; propio = kill-switch.
+            // Por defecto, estado vanilla; el propio queda como kill-switch.
             BuildVanillaEsc();
         }
 

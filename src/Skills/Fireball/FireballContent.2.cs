@@ -175,7 +175,7 @@ namespace ArtificerRework.Skills.Fireball
             // on every peer.
             ContentAddition.AddProjectile(projectilePrefab);
 
-            // ── corte C: default = estados vanilla de Nano-Bomb; propios = kill-switch.
+            // Por defecto, estados vanilla de Nano-Bomb; los propios quedan como kill-switch.
             BuildVanillaEsc();
         }
 
