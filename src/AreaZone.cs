@@ -84,8 +84,8 @@ namespace ArtificerRework
 
                 // Adds the body's own radius so large bodies count once their edge crosses the
                 // zone, compared squared to avoid a square root.
-                float center2 = radius + body.radius;
-                if ((body.corePosition - center).sqrMagnitude > center2 * center2) continue;
+                float reach = radius + body.radius;
+                if ((body.corePosition - center).sqrMagnitude > reach * reach) continue;
 
                 insideNow.Add(body.healthComponent);
             }

@@ -251,8 +251,8 @@ namespace ArtificerRework {
       if (Cfg.FireballEnabled.Value && FireballContent.projectilePrefab) {
         // Both the charge state and the throw state must be found; either one alone falls back to
         // ChargeFireball.
-        bool fireballProposal = FireballContent.chargeEsc && FireballContent.throwEsc;
-        Type fireballState = fireballProposal ? typeof(ChargeFireballVanilla) : typeof(ChargeFireball);
+        bool fireballEscOk = FireballContent.chargeEsc && FireballContent.throwEsc;
+        Type fireballState = fireballEscOk ? typeof(ChargeFireballVanilla) : typeof(ChargeFireball);
         Log.Info("Fireball usa estado: " + fireballState.Name);
         Rework(Assets.SecondaryFamily, Assets.SdNanoBomb, ReworkMode.AddVariant, "ArtiRework_Fireball", def => {
           def.activationState = new SerializableEntityStateType(fireballState);
@@ -309,8 +309,8 @@ namespace ArtificerRework {
       }
 
       if (Cfg.PillarEnabled.Value && FrostPillarContent.pillarPrefab) {
-        bool pillarProposal = FrostPillarContent.chargeEsc && FrostPillarContent.throwEsc;
-        Type pillarState = pillarProposal ? typeof(ChargeFrostPillarVanilla) : typeof(FireFrostPillar);
+        bool pillarEscOk = FrostPillarContent.chargeEsc && FrostPillarContent.throwEsc;
+        Type pillarState = pillarEscOk ? typeof(ChargeFrostPillarVanilla) : typeof(FireFrostPillar);
         Log.Info("Pilar Glacial usa estado: " + pillarState.Name);
         Rework(Assets.UtilityFamily, Assets.SdSnapfreeze, mode, "ArtiRework_GlacialPillar", def => {
           def.activationState = new SerializableEntityStateType(pillarState);
@@ -339,8 +339,8 @@ namespace ArtificerRework {
 
       if (Cfg.IonEnabled.Value) {
         // There is no prefab check here, unlike the other skills.
-        bool ionProposal = IonGlideContent.vanillaEsc;
-        Type ionState = ionProposal ? typeof(IonGlideVanilla) : typeof(IonGlideState);
+        bool ionEscOk = IonGlideContent.vanillaEsc;
+        Type ionState = ionEscOk ? typeof(IonGlideVanilla) : typeof(IonGlideState);
         Log.Info("Ion Glide usa estado: " + ionState.Name);
         Rework(Assets.SpecialFamily, Assets.SdIonSurge, mode, "ArtiRework_IonGlide", def => {
           def.activationState = new SerializableEntityStateType(ionState);

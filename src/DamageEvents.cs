@@ -73,14 +73,14 @@ namespace ArtificerRework
                     // Dos fuentes de marca:
                     //  - inflictor = el propio atacante, o ninguno;
                     //  - daño con fuente Special.
-                    bool precast = info.inflictor == report.attacker
+                    bool ownInflictor = info.inflictor == report.attacker
                                    || info.inflictor == null;
                     // Any Special-source hit can mark, whatever its inflictor, as long as the
                     // attacker is flamethrowing.
-                    bool lavaDot = info.damageType.damageSource == DamageSource.Special;
+                    bool specialSource = info.damageType.damageSource == DamageSource.Special;
                     // Hits with procCoefficient 0 never mark. The Weapon machine is checked at the
                     // moment the damage lands, not when it was launched.
-                    if ((precast || lavaDot)
+                    if ((ownInflictor || specialSource)
                         && IsFlamethrowing(report.attacker))
                         Ember.Apply(victim, report.attacker, report.attackerBody.damage);
                 }

@@ -94,9 +94,9 @@ namespace ArtificerRework {
     /// </summary>
     private static int CatalogCount() {
       try {
-        PropertyInfo pc = typeof(ProjectileCatalog).GetProperty("projectilePrefabCount", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
-        if (pc != null) {
-          return (int)pc.GetValue(null);
+        PropertyInfo countProperty = typeof(ProjectileCatalog).GetProperty("projectilePrefabCount", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
+        if (countProperty != null) {
+          return (int)countProperty.GetValue(null);
         }
         FieldInfo fi = typeof(ProjectileCatalog).GetField("projectilePrefabs", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
         if (fi?.GetValue(null) is Array arr) {

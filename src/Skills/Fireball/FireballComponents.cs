@@ -53,8 +53,8 @@ namespace ArtificerRework.Skills.Fireball
             // The ray starts 1.5 above the impact so it still finds the ground when the impact
             // lands slightly below the surface; if nothing is hit within 12, the raw impact point
             // is used.
-            var groundRay = impactPoint + Vector3.up * 1.5f;
-            if (Physics.Raycast(groundRay, Vector3.down, out var hit, 12f,
+            var rayStart = impactPoint + Vector3.up * 1.5f;
+            if (Physics.Raycast(rayStart, Vector3.down, out var hit, 12f,
                     LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 impactPoint = hit.point;

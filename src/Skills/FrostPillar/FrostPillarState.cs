@@ -154,19 +154,19 @@ namespace ArtificerRework.Skills.FrostPillar
                 return;
             }
 
-            EntityStateConfiguration mask = EscUtil.Load("RoR2/Base/Mage/EntityStates.Mage.Weapon.ChargeNovabomb.asset");
-            EntityStateConfiguration throwMask = EscUtil.Load("RoR2/Base/Mage/EntityStates.Mage.Weapon.ThrowNovabomb.asset");
+            EntityStateConfiguration nova = EscUtil.Load("RoR2/Base/Mage/EntityStates.Mage.Weapon.ChargeNovabomb.asset");
+            EntityStateConfiguration novaThrow = EscUtil.Load("RoR2/Base/Mage/EntityStates.Mage.Weapon.ThrowNovabomb.asset");
 
             // projectilePrefab is required. Without it the throw could not be redirected to the
             // pillar.
-            if (!mask || !throwMask || !EscUtil.HasField(throwMask, "projectilePrefab"))
+            if (!nova || !novaThrow || !EscUtil.HasField(novaThrow, "projectilePrefab"))
             {
                 Log.Warn("Pilar Glacial: no pude clonar las ESC de Nano-Bomb; se usará el estado propio.");
                 return;
             }
 
-            EntityStateConfiguration chargeEsc = EscUtil.CloneFor(mask, typeof(ChargeFrostPillarVanilla), "ArtiRework_ESC_ChargeGlacialPillar");
-            EntityStateConfiguration throwEsc = EscUtil.CloneFor(throwMask, typeof(FireFrostPillarThrow), "ArtiRework_ESC_ThrowGlacialPillar");
+            EntityStateConfiguration chargeEsc = EscUtil.CloneFor(nova, typeof(ChargeFrostPillarVanilla), "ArtiRework_ESC_ChargeGlacialPillar");
+            EntityStateConfiguration throwEsc = EscUtil.CloneFor(novaThrow, typeof(FireFrostPillarThrow), "ArtiRework_ESC_ThrowGlacialPillar");
             if (!chargeEsc || !throwEsc)
             {
                 return;
@@ -174,15 +174,15 @@ namespace ArtificerRework.Skills.FrostPillar
 
             // Each field is written only if the source asset has it, so a missing field is skipped
             // instead of set.
-            if (EscUtil.HasField(mask, "baseDuration"))
+            if (EscUtil.HasField(nova, "baseDuration"))
             {
                 EscUtil.Set(chargeEsc, "baseDuration", Cfg.PillarChargeTime.Value);
             }
-            if (EscUtil.HasField(mask, "chargeSoundString"))
+            if (EscUtil.HasField(nova, "chargeSoundString"))
             {
                 EscUtil.Set(chargeEsc, "chargeSoundString", "Play_mage_m2_charge");
             }
-            GameObject vfx = EscUtil.GetObject(mask, "chargeEffectPrefab") as GameObject;
+            GameObject vfx = EscUtil.GetObject(nova, "chargeEffectPrefab") as GameObject;
             if (vfx)
             {
                 iceChargeVfx = Fx.RecoloredClone(vfx, "ArtiRework_ChargeGlacialPillarVfx", new Color(0.7f, 0.9f, 1f));
@@ -194,27 +194,27 @@ namespace ArtificerRework.Skills.FrostPillar
 
             // Needs pillarPrefab, which is why Build makes the pillar before this.
             EscUtil.Set(throwEsc, "projectilePrefab", pillarPrefab);   // reemplazo del proyectil
-            if (EscUtil.HasField(throwMask, "minDamageCoefficient"))
+            if (EscUtil.HasField(novaThrow, "minDamageCoefficient"))
             {
                 EscUtil.Set(throwEsc, "minDamageCoefficient", Cfg.PillarBurstDamage.Value);
             }
-            if (EscUtil.HasField(throwMask, "maxDamageCoefficient"))
+            if (EscUtil.HasField(novaThrow, "maxDamageCoefficient"))
             {
                 EscUtil.Set(throwEsc, "maxDamageCoefficient", Cfg.PillarBurstDamageMax.Value);
             }
-            if (EscUtil.HasField(throwMask, "force"))
+            if (EscUtil.HasField(novaThrow, "force"))
             {
                 EscUtil.Set(throwEsc, "force", 0f);
             }
-            if (EscUtil.HasField(throwMask, "selfForce"))
+            if (EscUtil.HasField(novaThrow, "selfForce"))
             {
                 EscUtil.Set(throwEsc, "selfForce", 0f);
             }
-            if (EscUtil.HasField(throwMask, "attackSoundString"))
+            if (EscUtil.HasField(novaThrow, "attackSoundString"))
             {
                 EscUtil.Set(throwEsc, "attackSoundString", "Play_mage_shift_stop");
             }
-            if (EscUtil.HasField(throwMask, "muzzleflashEffectPrefab") && Assets.MuzzleIceLarge)
+            if (EscUtil.HasField(novaThrow, "muzzleflashEffectPrefab") && Assets.MuzzleIceLarge)
             {
                 EscUtil.Set(throwEsc, "muzzleflashEffectPrefab", Assets.MuzzleIceLarge);
             }
@@ -466,10 +466,10 @@ namespace ArtificerRework.Skills.FrostPillar
         protected override void OnZoneStart()
         {
             // Radio por el tamaño real del hielo (según la carga).
-            float grow = projectileDamage ? Mathf.Clamp01(projectileDamage.force) : 0f;
+            float charge = projectileDamage ? Mathf.Clamp01(projectileDamage.force) : 0f;
             // The pillar passes its charge through the projectile force, so this Lerp must match
             // the pillar's snowRadius. Without ProjectileDamage the zone uses the base radius.
-            radius = Mathf.Lerp(Cfg.SnowRadius.Value, Cfg.SnowRadiusMax.Value, grow);
+            radius = Mathf.Lerp(Cfg.SnowRadius.Value, Cfg.SnowRadiusMax.Value, charge);
 
             // Child names must match the ones given in BuildSnowZone.
             Transform aura = transform.Find("Aura");   // rehacer con el radio real
@@ -525,12 +525,12 @@ namespace ArtificerRework.Skills.FrostPillar
                 {
                     // La congelación VANILLA (SetStateOnHurt.freeze -> FrozenState): hielo
                     // azul y congelado de verdad.
-                    SetStateOnHurt congela = victim.GetComponent<SetStateOnHurt>();
+                    SetStateOnHurt freeze = victim.GetComponent<SetStateOnHurt>();
                     // A victim that cannot be frozen gets a refreshed Slow80 on every tick past
                     // the threshold, because no cooldown is ever recorded for it.
-                    if (congela && congela.canBeFrozen)
+                    if (freeze && freeze.canBeFrozen)
                     {
-                        congela.SetFrozen(Cfg.SnowFreezeDuration.Value);
+                        freeze.SetFrozen(Cfg.SnowFreezeDuration.Value);
                         // Blocks refreezing until the freeze and the cooldown have both passed.
                         // With 2 s and 3 s, the next freeze is allowed 5 s later.
                         nextFreezeAllowed[victim] = Time.fixedTime + Cfg.SnowFreezeDuration.Value

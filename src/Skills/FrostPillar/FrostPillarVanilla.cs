@@ -45,13 +45,13 @@ namespace ArtificerRework.Skills.FrostPillar
             // The preview uses the same radius range as the snow zone and clamps once fully
             // charged.
             float t = Mathf.Clamp01(fixedAge / chargeTime);
-            float grow = Mathf.Lerp(Cfg.SnowRadius.Value, Cfg.SnowRadiusMax.Value, t);
+            float snowRadius = Mathf.Lerp(Cfg.SnowRadius.Value, Cfg.SnowRadiusMax.Value, t);
 
             // It snaps to the same ground point the pillar will use.
             indicator.transform.position = FrostPillarContent.GroundPoint(GetAimRay());
             if (aura)
             {
-                aura.localScale = Vector3.one * (2f * grow * Cfg.SnowVisualScale.Value);
+                aura.localScale = Vector3.one * (2f * snowRadius * Cfg.SnowVisualScale.Value);
             }
         }
 

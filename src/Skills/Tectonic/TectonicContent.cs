@@ -36,9 +36,9 @@ namespace ArtificerRework.Skills.Tectonic
                 {
                     baseShard = DiscoverVanilla();
                 }
-                catch (Exception encountered)
+                catch (Exception e)
                 {
-                    Log.Warn("Tectonic Blast: error buscando el vanilla: " + encountered);
+                    Log.Warn("Tectonic Blast: error buscando el vanilla: " + e);
                 }
             }
 
