@@ -219,8 +219,8 @@ namespace ArtificerRework {
         Rework(Assets.PrimaryFamily, Assets.SdPlasmaBolt, mode, "ArtiRework_ChainBolt", def => {
           def.activationState = new SerializableEntityStateType(chainState);
           def.activationStateMachineName = "Weapon";
-          def.skillNameToken = "ARTIREWORK_CHAINBOLT_NAME";
-          def.skillDescriptionToken = "ARTIREWORK_CHAINBOLT_DESC";
+          def.skillNameToken = Tokens.ChainName;
+          def.skillDescriptionToken = Tokens.ChainDesc;
           def.keywordTokens = Array.Empty<string>();
         });
       }
@@ -233,9 +233,9 @@ namespace ArtificerRework {
         Rework(Assets.PrimaryFamily, Assets.SdFireBolt, ReworkMode.AddVariant, "ArtiRework_FrostBolt", def => {
           def.activationState = new SerializableEntityStateType(frostState);
           def.activationStateMachineName = "Weapon";
-          def.skillNameToken = "ARTIREWORK_FROSTBOLT_NAME";
-          def.skillDescriptionToken = "ARTIREWORK_FROSTBOLT_DESC";
-          def.keywordTokens = new[] { "KEYWORD_ARTIREWORK_FROSTBITE", "KEYWORD_FREEZING" };
+          def.skillNameToken = Tokens.FrostBoltName;
+          def.skillDescriptionToken = Tokens.FrostBoltDesc;
+          def.keywordTokens = new[] { Tokens.FrostbiteKeyword, "KEYWORD_FREEZING" };
           // Keeps at least one charge even when the config is 0 or negative.
           def.baseMaxStock = Mathf.Max(1, Cfg.FrostBoltCharges.Value);
           def.rechargeStock = 1;
@@ -257,10 +257,10 @@ namespace ArtificerRework {
         Rework(Assets.SecondaryFamily, Assets.SdNanoBomb, ReworkMode.AddVariant, "ArtiRework_Fireball", def => {
           def.activationState = new SerializableEntityStateType(fireballState);
           def.activationStateMachineName = "Weapon";
-          def.skillNameToken = "ARTIREWORK_FIREBALL_NAME";
-          def.skillDescriptionToken = "ARTIREWORK_FIREBALL_DESC";
+          def.skillNameToken = Tokens.FireballName;
+          def.skillDescriptionToken = Tokens.FireballDesc;
           def.keywordTokens = Cfg.FireballDirectHitEmber.Value
-            ? new[] { "KEYWORD_IGNITE", "KEYWORD_ARTIREWORK_EMBER" }
+            ? new[] { "KEYWORD_IGNITE", Tokens.EmberKeyword }
             : new[] { "KEYWORD_IGNITE" };
           def.baseRechargeInterval = Cfg.FireballCooldown.Value;
           def.baseMaxStock = 1;
@@ -290,8 +290,8 @@ namespace ArtificerRework {
           Rework(Assets.UtilityFamily, Assets.SdSnapfreeze, ReworkMode.AddVariant, "ArtiRework_TectonicBlast", def => {
             def.activationState = new SerializableEntityStateType(tectonicState);
             def.activationStateMachineName = "Weapon";
-            def.skillNameToken = "ARTIREWORK_TECTONIC_NAME";
-            def.skillDescriptionToken = "ARTIREWORK_TECTONIC_DESC";
+            def.skillNameToken = Tokens.TectonicName;
+            def.skillDescriptionToken = Tokens.TectonicDesc;
             def.keywordTokens = Array.Empty<string>();
             // Only this fallback takes its cooldown from config; the in-place path keeps the
             // vanilla cooldown.
@@ -315,8 +315,8 @@ namespace ArtificerRework {
         Rework(Assets.UtilityFamily, Assets.SdSnapfreeze, mode, "ArtiRework_GlacialPillar", def => {
           def.activationState = new SerializableEntityStateType(pillarState);
           def.activationStateMachineName = "Weapon";
-          def.skillNameToken = "ARTIREWORK_PILLAR_NAME";
-          def.skillDescriptionToken = "ARTIREWORK_PILLAR_DESC";
+          def.skillNameToken = Tokens.PillarName;
+          def.skillDescriptionToken = Tokens.PillarDesc;
           def.keywordTokens = new[] { "KEYWORD_FREEZING" };
           def.mustKeyPress = true;
         });
@@ -325,10 +325,10 @@ namespace ArtificerRework {
       // Flamethrower: descripción + keyword Ember + ágil.
       if (Cfg.FlameEnabled.Value && Assets.SdFlamethrower) {
         // Edited in place regardless of the configured mode.
-        Assets.SdFlamethrower.skillDescriptionToken = "ARTIREWORK_FLAMETHROWER_DESC";
+        Assets.SdFlamethrower.skillDescriptionToken = Tokens.FlameDesc;
         Assets.SdFlamethrower.keywordTokens = Cfg.FlameAgile.Value
-          ? new[] { "KEYWORD_AGILE", "KEYWORD_IGNITE", "KEYWORD_ARTIREWORK_EMBER" }
-          : new[] { "KEYWORD_IGNITE", "KEYWORD_ARTIREWORK_EMBER" };
+          ? new[] { "KEYWORD_AGILE", "KEYWORD_IGNITE", Tokens.EmberKeyword }
+          : new[] { "KEYWORD_IGNITE", Tokens.EmberKeyword };
         // Agile means both sprint flags are off: sprinting neither cancels the skill nor is
         // cancelled by it.
         if (Cfg.FlameAgile.Value) {
@@ -346,8 +346,8 @@ namespace ArtificerRework {
           def.activationState = new SerializableEntityStateType(ionState);
           // Runs on the Body state machine, while every other skill here uses Weapon.
           def.activationStateMachineName = "Body";
-          def.skillNameToken = "ARTIREWORK_IONGLIDE_NAME";
-          def.skillDescriptionToken = "ARTIREWORK_IONGLIDE_DESC";
+          def.skillNameToken = Tokens.IonName;
+          def.skillDescriptionToken = Tokens.IonDesc;
           def.keywordTokens = Cfg.IonBlastStuns.Value ? new[] { "KEYWORD_STUNNING" } : Array.Empty<string>();
           def.interruptPriority = InterruptPriority.Skill;
           def.mustKeyPress = true;
@@ -383,7 +383,7 @@ namespace ArtificerRework {
       Type tectonicState = TectonicState();
       vanilla.activationState = new SerializableEntityStateType(tectonicState);
       vanilla.activationStateMachineName = "Weapon";
-      vanilla.skillDescriptionToken = "ARTIREWORK_TECTONIC_DESC";
+      vanilla.skillDescriptionToken = Tokens.TectonicDesc;
       vanilla.mustKeyPress = true;
       vanilla.beginSkillCooldownOnSkillEnd = true;
       Log.Info($"Tectonic Blast: rework aplicado a '{vanilla.skillName}' (estado {tectonicState.Name}, cooldown {vanilla.baseRechargeInterval}s).");

@@ -302,9 +302,8 @@ namespace ArtificerRework.Skills.ChainBolt
         {
             base.OnEnter();
 
-            var baseDuration = Cfg.ChainCastDuration.Value;
             // duration is recomputed on every cast, so it follows changes to attack speed.
-            duration = baseDuration / attackSpeedStat;
+            duration = Cfg.ChainCastDuration.Value / attackSpeedStat;
             characterBody.SetAimTimer(2f);
 
             // Alterna la mano en cada disparo (muzzle y animación de ese lado).

@@ -215,7 +215,6 @@ namespace ArtificerRework.Skills.FrostBolt
         /// </summary>
         static bool logged;
         ProjectileController pc;
-        public FrostBoltRuntimeGuard() {}
 
         void Awake() { pc = GetComponent<ProjectileController>(); }
 
