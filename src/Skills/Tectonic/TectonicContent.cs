@@ -186,11 +186,11 @@ namespace ArtificerRework.Skills.Tectonic
             foreach (string key in mageStates)
             {
                 bool known = false;
-                foreach (string code in KnownMageStates)
+                foreach (string knownName in KnownMageStates)
                 {
                     // Matches on the full file name after the slash so that a known name does not
                     // also exclude states whose names merely end with it.
-                    if (key.EndsWith("/" + code + ".asset", StringComparison.Ordinal))
+                    if (key.EndsWith("/" + knownName + ".asset", StringComparison.Ordinal))
                     {
                         known = true;
                         break;
@@ -223,9 +223,9 @@ namespace ArtificerRework.Skills.Tectonic
             foreach (string key in defKeys)
             {
                 bool known = false;
-                foreach (string code in KnownMageSkills)
+                foreach (string knownName in KnownMageSkills)
                 {
-                    if (key.EndsWith("/" + code + ".asset", StringComparison.Ordinal))
+                    if (key.EndsWith("/" + knownName + ".asset", StringComparison.Ordinal))
                     {
                         known = true;
                         break;
